@@ -11,7 +11,7 @@ namespace SHC_AI_Changer
     {
 
 
-        static void Change(string Path, string Kurzel, string AIVKurzel, string Bot, int Nummer)
+        internal static void Change(string Path, string Kurzel, string AIVKurzel, string Bot, int Nummer)
         {
             string PfadKomplett = Path;
             string CrusLocation = PfadKomplett + @"\Stronghold Crusader.exe";
