@@ -33,9 +33,6 @@ namespace SHC_AI_Changer
             const string Endung = ".aiv";
 
             string AUssage = Bot;
-                // Line breaks become commas here, so the "\n" replace on the next line no longer
-                // finds anything.
-                AUssage = AUssage.Replace("\n", ",");
             string Witzig = AUssage.Replace("\n", "").Replace("\r", ""); ;
 
             string HierLiegt = @"\" + Witzig;
@@ -220,9 +217,7 @@ namespace SHC_AI_Changer
         {
             for (int zeile = Von; zeile < Bis; zeile++)
             {
-                // Replace with an empty old value throws ArgumentException, so an empty line in
-                // the range stops the run. Otherwise this amounts to assigning the new line.
-                Zeilen[zeile] = Zeilen[zeile].Replace(Zeilen[zeile], Neu[Start]);
+                Zeilen[zeile] = Neu[Start];
                 Start++;
             }
         }

@@ -74,5 +74,23 @@ namespace SHC_AI_Changer.Tests
             }
             Directory.Delete(Ordner, true);
         }
+
+        // A bot name with a line break, and an empty line in a replaced range (as left by an
+        // earlier bot with an empty line there): the swap still completes.
+        [Fact]
+        public void ChangeMitZeilenumbruchImBotUndLeererZeile()
+        {
+            string Ordner = NeuerOrdner();
+            string Textliste = Path.Combine(Ordner, "Modfiles/Crusader2.txt");
+            string[] Zeilen = File.ReadAllLines(Textliste);
+            Zeilen[1415] = "";
+            File.WriteAllLines(Textliste, Zeilen);
+
+            Tauschen(Ordner, "Wolf\r\n");
+
+            Assert.Equal("Wolf line 1", File.ReadAllLines(Textliste)[1415]);
+            Assert.True(File.Exists(Path.Combine(Ordner, "c2.tex")));
+            Directory.Delete(Ordner, true);
+        }
     }
 }
