@@ -47,11 +47,12 @@ namespace SHC_AI_Changer
             byte[] Nullen = BitConverter.GetBytes(0d);
 
             string file = PfadKomplett + @"\Modfiles\Positions\" + Nummer + @"\SoundPosition" + Nummer + ".txt";
+            string AIVDatei = PfadKomplett + @"\Modfiles\Positions\" + Nummer + @"\AIVPosition" + Nummer + ".txt";
 
 
             // Writes into the Crusader.exe - the changes for the Sounds.
             System.Windows.Forms.MessageBox.Show(CrusLocation);
-            var Crusader = new BinaryWriter(File.OpenWrite(CrusLocation));
+            using var Crusader = new BinaryWriter(File.OpenWrite(CrusLocation));
 
             foreach (int Stelle in LesePositionen(file))
             {
@@ -82,7 +83,7 @@ namespace SHC_AI_Changer
                 Crusader.BaseStream.Write(Nullen, 0, NullLaenge[index]);
             }
 
-            int[] AIVPositionen = LesePositionen(file);
+            int[] AIVPositionen = LesePositionen(AIVDatei);
             for (int index = 0; index < AIVPositionen.Length; index++)
             {
                 // Layout names are numbered from 1. Position index 0 gets shortcut + "1" + ".aiv"
@@ -116,7 +117,7 @@ namespace SHC_AI_Changer
             File.WriteAllLines(TextDatei, Zeilen, System.Text.Encoding.Default);
 
             // Builds the c2.tex from the text list: offset table first, then the texts.
-            var Tex = new BinaryWriter(File.Create(PfadKomplett + @"\c2.tex"));
+            using var Tex = new BinaryWriter(File.Create(PfadKomplett + @"\c2.tex"));
             string[] TexZeilen = File.ReadAllLines(TextDatei, System.Text.Encoding.Default);
             byte Null = 0;
             // Each offset slot is four bytes at Eintrag*4. Entry is incremented before use, so

@@ -10,6 +10,7 @@ head -c 4096 /dev/zero | tr '\0' 'x' > "$Ordner/Stronghold Crusader.exe"
 for N in 1 2 3; do
     mkdir -p "$Ordner/Modfiles/Positions/$N"
     for k in 0 1 2 3 4; do echo $((N * 1000 + k * 100)); done > "$Ordner/Modfiles/Positions/$N/SoundPosition$N.txt"
+    for k in 0 1 2 3 4; do echo $((N * 1000 + 500 + k * 100)); done > "$Ordner/Modfiles/Positions/$N/AIVPosition$N.txt"
 done
 # The text list: 40 header lines, then a ">" marker every 41 lines; every fifth marker from the third
 # on is an empty entry (two empty lines). No marker or empty line falls in the lines Change replaces.

@@ -47,6 +47,13 @@ namespace SHC_AI_Changer.Tests
 
             byte[] Exe = File.ReadAllBytes(Path.Combine(Ordner, "Stronghold Crusader.exe"));
             int[] Positionen = File.ReadAllLines(Path.Combine(Ordner, "Modfiles/Positions/2/SoundPosition2.txt")).Select(int.Parse).ToArray();
+            string[] Stimmen = { "_natural.bik\0", "_nervous.bik\0", "_anger.bik\0", "_taunt.bik\0", "" };
+            for (int index = 0; index < Positionen.Length; index++)
+            {
+                byte[] Erwartet = Encoding.ASCII.GetBytes("wf" + Stimmen[index]);
+                Assert.Equal(Erwartet, Exe.Skip(Positionen[index]).Take(Erwartet.Length));
+            }
+            Positionen = File.ReadAllLines(Path.Combine(Ordner, "Modfiles/Positions/2/AIVPosition2.txt")).Select(int.Parse).ToArray();
             for (int index = 0; index < Positionen.Length; index++)
             {
                 byte[] Erwartet = Encoding.ASCII.GetBytes("WF" + (index + 1) + ".aiv\0\0\0\0\0\0\0\0");
