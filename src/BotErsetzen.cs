@@ -19,9 +19,9 @@ namespace SHC_AI_Changer
 
             // The shortcut of the computer player is written into the Crusader.exe.
 
-            string CText = Kurzel;
-            CText = CText.Replace("\n", "").Replace("\r", "");
-            byte[] SchreibinhaltHex = System.Text.Encoding.Default.GetBytes(CText);
+            string KurzelText = Kurzel;
+            KurzelText = KurzelText.Replace("\n", "").Replace("\r", "");
+            byte[] KurzelHex = System.Text.Encoding.Default.GetBytes(KurzelText);
 
             string AIVText = AIVKurzel.Replace("\n", "").Replace("\r", "");
             byte[] AIVKurzelHex = System.Text.Encoding.Default.GetBytes(AIVText);
@@ -33,9 +33,9 @@ namespace SHC_AI_Changer
             const string Endung = ".aiv";
 
             string AUssage = Bot;
-            string Witzig = AUssage.Replace("\n", "").Replace("\r", ""); ;
+            string BotName = AUssage.Replace("\n", "").Replace("\r", ""); ;
 
-            string HierLiegt = @"\" + Witzig;
+            string BotDateiAnfang = @"\" + BotName;
 
             byte[] Bik1Hex = System.Text.Encoding.Default.GetBytes(BikAlt1);
             byte[] Bik2Hex = System.Text.Encoding.Default.GetBytes(BikAlt2);
@@ -46,7 +46,7 @@ namespace SHC_AI_Changer
             // padding length may exceed 8.
             byte[] Nullen = BitConverter.GetBytes(0d);
 
-            string file = PfadKomplett + @"\Modfiles\Positions\" + Nummer + @"\SoundPosition" + Nummer + ".txt";
+            string SoundDatei = PfadKomplett + @"\Modfiles\Positions\" + Nummer + @"\SoundPosition" + Nummer + ".txt";
             string AIVDatei = PfadKomplett + @"\Modfiles\Positions\" + Nummer + @"\AIVPosition" + Nummer + ".txt";
 
 
@@ -54,12 +54,12 @@ namespace SHC_AI_Changer
             System.Windows.Forms.MessageBox.Show(CrusLocation);
             using var Crusader = new BinaryWriter(File.OpenWrite(CrusLocation));
 
-            foreach (int Stelle in LesePositionen(file))
+            foreach (int Stelle in LesePositionen(SoundDatei))
             {
                 Crusader.BaseStream.Position = Stelle;
                 // Only the first two bytes of the shortcut are written at every listed position,
                 // so the shortcut must encode to at least two bytes or Write throws.
-                Crusader.BaseStream.Write(SchreibinhaltHex, 0, 2);
+                Crusader.BaseStream.Write(KurzelHex, 0, 2);
             }
 
             byte[][] BikHex = { Bik1Hex, Bik2Hex, Bik3Hex, Bik4Hex };
@@ -67,7 +67,7 @@ namespace SHC_AI_Changer
             // with them.
             int[] BikLaenge = { 12, 12, 10, 10 };
             int[] NullLaenge = { 5, 5, 5, 8 };
-            int[] SoundPositionen = LesePositionen(file);
+            int[] SoundPositionen = LesePositionen(SoundDatei);
             // Only the first four positions get a voice file name. Each one is the two-byte
             // shortcut, then the suffix, then zero padding. For example, at position P the
             // shortcut fills P..P+1, "_natural.bik" (12 bytes) fills P+2..P+13, and five zeros
@@ -76,7 +76,7 @@ namespace SHC_AI_Changer
             {
                 int Stelle = SoundPositionen[index];
                 Crusader.BaseStream.Position = Stelle;
-                Crusader.BaseStream.Write(SchreibinhaltHex, 0, 2);
+                Crusader.BaseStream.Write(KurzelHex, 0, 2);
                 Crusader.BaseStream.Position = Stelle + 2;
                 Crusader.BaseStream.Write(BikHex[index], 0, BikLaenge[index]);
                 Crusader.BaseStream.Position = Stelle + 2 + BikLaenge[index];
@@ -107,7 +107,7 @@ namespace SHC_AI_Changer
             string TextDatei = PfadKomplett + @"\Modfiles\Crusader2.txt";
             string[] Zeilen = File.ReadAllLines(TextDatei, System.Text.Encoding.Default);
             // The replacement lines are read from Modfiles\<Bot>\<Bot>Lines.txt.
-            string[] BotZeilen = File.ReadAllLines(PfadKomplett + @"\Modfiles\" + Witzig + HierLiegt + "Lines.txt", System.Text.Encoding.Default);
+            string[] BotZeilen = File.ReadAllLines(PfadKomplett + @"\Modfiles\" + BotName + BotDateiAnfang + "Lines.txt", System.Text.Encoding.Default);
             // Each call overwrites lines Von up to Bis-1 with consecutive replacement lines
             // starting at Start. The first call uses replacement lines 0..7.
             ErsetzeZeilen(Zeilen, BotZeilen, 1414, 1422, 0);
