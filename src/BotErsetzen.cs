@@ -19,8 +19,7 @@ namespace SHC_AI_Changer
 
             // The shortcut of the computer player is written into the Crusader.exe.
 
-            string KurzelText = Kurzel;
-            KurzelText = KurzelText.Replace("\n", "").Replace("\r", "");
+            string KurzelText = Kurzel.Replace("\n", "").Replace("\r", "");
             byte[] KurzelHex = System.Text.Encoding.Default.GetBytes(KurzelText);
 
             string AIVText = AIVKurzel.Replace("\n", "").Replace("\r", "");
@@ -32,8 +31,7 @@ namespace SHC_AI_Changer
             const string BikAlt4 = "_taunt.bik";
             const string Endung = ".aiv";
 
-            string AUssage = Bot;
-            string BotName = AUssage.Replace("\n", "").Replace("\r", ""); ;
+            string BotName = Bot.Replace("\n", "").Replace("\r", "");
 
             string BotDateiAnfang = @"\" + BotName;
 
