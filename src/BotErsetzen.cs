@@ -61,9 +61,6 @@ namespace SHC_AI_Changer
             }
 
             byte[][] BikHex = { Bik1Hex, Bik2Hex, Bik3Hex, Bik4Hex };
-            // These lengths match the byte counts of the four suffix constants and must be changed
-            // with them.
-            int[] BikLaenge = { 12, 12, 10, 10 };
             int[] NullLaenge = { 5, 5, 5, 8 };
             int[] SoundPositionen = LesePositionen(SoundDatei);
             // Only the first four positions get a voice file name. Each one is the two-byte
@@ -76,8 +73,8 @@ namespace SHC_AI_Changer
                 Crusader.BaseStream.Position = Stelle;
                 Crusader.BaseStream.Write(KurzelHex, 0, 2);
                 Crusader.BaseStream.Position = Stelle + 2;
-                Crusader.BaseStream.Write(BikHex[index], 0, BikLaenge[index]);
-                Crusader.BaseStream.Position = Stelle + 2 + BikLaenge[index];
+                Crusader.BaseStream.Write(BikHex[index], 0, BikHex[index].Length);
+                Crusader.BaseStream.Position = Stelle + 2 + BikHex[index].Length;
                 Crusader.BaseStream.Write(Nullen, 0, NullLaenge[index]);
             }
 
@@ -98,7 +95,7 @@ namespace SHC_AI_Changer
                 Crusader.BaseStream.Write(AIVHex, 0, AIVHex.Length);
                 Stelle += AIVHex.Length;
                 Crusader.BaseStream.Position = Stelle;
-                Crusader.BaseStream.Write(Nullen, 0, 8);
+                Crusader.BaseStream.Write(Nullen, 0, Nullen.Length);
             }
 
             // Replaces the speech lines of the computer player in the text list.
